@@ -33,7 +33,6 @@ namespace Hardcodet.Wpf.TaskbarNotification
         private readonly DispatcherTimer hoverTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(250) };
         private System.Drawing.Point hoverPosition;
         private ImageSource iconSource;
-        private UIElement trayPopup;
 
         public TaskbarIcon()
         {
@@ -98,10 +97,9 @@ namespace Hardcodet.Wpf.TaskbarNotification
 
         public UIElement TrayPopup
         {
-            get { return trayPopup; }
+            get { return TrayPopupResolved?.Child; }
             set
             {
-                trayPopup = value;
                 if (TrayPopupResolved == null)
                 {
                     // Stays open until the program closes it itself.
