@@ -104,9 +104,8 @@ namespace DM_TaskbarWorldClock
             }
         }
         /// <summary>
-        /// A missing or unreadable file yields defaults from the Settings initialisers. Only
-        /// IOException is caught here, so malformed JSON throws from Deserialize, and a file
-        /// holding just "null" returns null.
+        /// A missing, unreadable or malformed file, or one holding just "null", yields defaults
+        /// from the Settings initialisers.
         /// </summary>
         private Settings Load(string settingsFile)
         {
@@ -124,7 +123,14 @@ namespace DM_TaskbarWorldClock
             {
                 return new Settings(); 
             }
-            return JsonSerializer.Deserialize<Settings>(strOutput);
+            try
+            {
+                return JsonSerializer.Deserialize<Settings>(strOutput) ?? new Settings();
+            }
+            catch (JsonException)
+            {
+                return new Settings();
+            }
         }
         /// <summary>
         /// Start at login is the presence of a .lnk in the user's Startup folder, named after the
