@@ -65,7 +65,7 @@ namespace DM_TaskbarWorldClock
 
         private static bool GetIsLaunchOnStartupFromRegistry()
         {
-            RegistryKey rkStart = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run");
+            using RegistryKey rkStart = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run");
             // Only the presence of a value named after the app counts, not its data. A missing Run
             // key throws, which the caller catches.
             bool bLaunchOnLogin = (rkStart.GetValue(appName ?? "") != null);
@@ -79,13 +79,13 @@ namespace DM_TaskbarWorldClock
             string strAppRegKey = strSubKeyPath + @"\" + strApp;
 
             ClockStore storeClocks = new ClockStore();
-            RegistryKey rkApp = Registry.CurrentUser.OpenSubKey(strAppRegKey);
+            using RegistryKey rkApp = Registry.CurrentUser.OpenSubKey(strAppRegKey);
             if (rkApp == null) return null;
             foreach (string strSubKeyName in rkApp.GetSubKeyNames())
             {
                 ClockRecord rec = new ClockRecord();
 
-                RegistryKey rkSubKey = rkApp.OpenSubKey(strSubKeyName);
+                using RegistryKey rkSubKey = rkApp.OpenSubKey(strSubKeyName);
                 // One subkey per clock; the subkey name is not kept and each record gets a new Id.
                 // A missing ShowClock value fails the unbox and aborts the whole import.
                 rec.ClockName = (string)rkSubKey.GetValue("ClockName");
