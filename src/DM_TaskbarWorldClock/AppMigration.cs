@@ -22,7 +22,7 @@ namespace DM_TaskbarWorldClock
         {
             // A non-empty store means nothing is imported or uninstalled; migration only runs
             // while the store is empty.
-            if (!(DMAppSettings.Shared.IsEmpty()))
+            if (!DMAppSettings.Shared.IsEmpty())
             {
                 return true;
             }
@@ -75,8 +75,7 @@ namespace DM_TaskbarWorldClock
         private static ClockStore GetClocksFromRegistry()
         {
             string strSubKeyPath = @"SOFTWARE";
-            string strApp = appName;
-            string strAppRegKey = strSubKeyPath + @"\" + strApp;
+            string strAppRegKey = strSubKeyPath + @"\" + appName;
 
             ClockStore storeClocks = new ClockStore();
             using RegistryKey rkApp = Registry.CurrentUser.OpenSubKey(strAppRegKey);
@@ -141,7 +140,7 @@ namespace DM_TaskbarWorldClock
                             {
                                 // Deleting the per-user data folder is best effort; failures are
                                 // ignored.
-                                string folderPath = Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), appName);
+                                string folderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), appName);
                                 Directory.Delete(folderPath, recursive: true);
                             }
                             catch (Exception) { }

@@ -80,7 +80,7 @@ namespace DM_TaskbarWorldClock
         /// runs.
         /// </summary>
         public static IReadOnlyList<TimeZoneInfo> SystemTimeZones { get; } =
-            new System.Collections.Generic.List<System.TimeZoneInfo>(TimeZoneInfo.GetSystemTimeZones()).AsReadOnly();
+            new List<TimeZoneInfo>(TimeZoneInfo.GetSystemTimeZones()).AsReadOnly();
 
         public override string ToString()
         {

@@ -43,7 +43,7 @@ namespace DM_TaskbarWorldClock
         {
             // Callers pass no name; CallerMemberName fills in the calling property, so the WPF
             // binding for that property refreshes.
-            PropertyChanged?.Invoke(this, (new PropertyChangedEventArgs(propertyName)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
         public void Persist()

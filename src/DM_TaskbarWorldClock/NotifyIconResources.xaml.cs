@@ -45,7 +45,7 @@ namespace DM_TaskbarWorldClock
         /// </summary>
         private void ShowConfigurationWindow(int tabIndex = 0)
         {
-            DM_TaskbarWorldClock.WinConfiguration config = DMUtils.GetOpenWindow<WinConfiguration>() as DM_TaskbarWorldClock.WinConfiguration;
+            WinConfiguration config = DMUtils.GetOpenWindow<WinConfiguration>() as WinConfiguration;
             if (config == null)
             {
                 config = new WinConfiguration(tabIndex);
@@ -109,11 +109,11 @@ namespace DM_TaskbarWorldClock
                 ClosePopupIfNeeded();
             })));
         }
-        private void ucClockStorePopup_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
+        private void ucClockStorePopup_MouseEnter(object sender, MouseEventArgs e)
         {
             this.pIsMouseOver = true;
         }
-        private void ucClockStorePopup_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
+        private void ucClockStorePopup_MouseLeave(object sender, MouseEventArgs e)
         {
             this.pIsMouseOver = false;
             this.ClosePopupIfNeeded();
